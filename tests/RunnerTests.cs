@@ -69,11 +69,10 @@ namespace Cache_Test.Tests {
       Assert.Equal(32, TestMethods(typeof(Loops)).Length + TestMethods(typeof(ReadBuffer)).Length);
       foreach (string size in run.sizes) {
         foreach (string dataType in run.dataTypes) {
-          foreach (string method in TestMethods(typeof(Loops))) {
-            Line("Loops." + method, size, dataType);
-          }
-          foreach (string method in TestMethods(typeof(ReadBuffer))) {
-            Line("ReadBuffer." + method, size, dataType);
+          foreach (Type type in new Type[] { typeof(Loops), typeof(ReadBuffer) }) {
+            foreach (string method in TestMethods(type)) {
+              Line(type.Name + "." + method, size, dataType);
+            }
           }
         }
       }
