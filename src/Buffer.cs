@@ -100,8 +100,8 @@ namespace Cache_Test {
         break;
 
       case BufferSpec.DataTypeEnum.HashSetInt:
-        // This case allocates intArray and leaves hashSetInts null, and it is not filled.
-        this.intArray = new int[spec.CountItems];
+        // A set has no slots for Fill to write, so it holds each index 0..CountItems-1 once.
+        this.hashSetInts = new HashSet<int>(Enumerable.Range(0, spec.CountItems));
         break;
 
       case BufferSpec.DataTypeEnum.LongArray:

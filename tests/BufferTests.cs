@@ -10,12 +10,15 @@ using TestContext = QgOne.Core.TestContext;
 
 namespace Cache_Test.Tests {
   public class BufferTests {
-    static IList<int> Fill(BufferSpec.DataTypeEnum dataType, BufferSpec.FillTypeEnum fillType,
-        BufferSpec.SizeEnum size, BufferSpec.SizeEnum strideSize) {
-      BufferSpec spec = new BufferSpec { Size = size, DataType = dataType, FillType = fillType, StrideSize = strideSize };
+    static UnsharedBuffer Create(BufferSpec spec) {
       TestContext.Current = new TestContext();
       UnsharedBuffer.Create(spec);
-      UnsharedBuffer buffer = (UnsharedBuffer)TestContext.Current.added.Single();
+      return (UnsharedBuffer)TestContext.Current.added.Single();
+    }
+
+    static IList<int> Fill(BufferSpec.DataTypeEnum dataType, BufferSpec.FillTypeEnum fillType,
+        BufferSpec.SizeEnum size, BufferSpec.SizeEnum strideSize) {
+      UnsharedBuffer buffer = Create(new BufferSpec { Size = size, DataType = dataType, FillType = fillType, StrideSize = strideSize });
       return (IList<int>)buffer.intArray ?? buffer.listInts;
     }
 
@@ -41,6 +44,14 @@ namespace Cache_Test.Tests {
         BufferSpec.SizeEnum size, int[] expected) {
       // StrideSize n008 is 2 four-byte items.
       Assert.Equal(expected, Fill(dataType, fillType, size, BufferSpec.SizeEnum.n008));
+    }
+
+    [Fact]
+    public void HashSetBufferHoldsEachIndexInItsSet() {
+      UnsharedBuffer buffer = Create(new BufferSpec { Size = BufferSpec.SizeEnum.n016, DataType = BufferSpec.DataTypeEnum.HashSetInt });
+
+      Assert.Null(buffer.intArray);
+      Assert.Equal(new HashSet<int> { 0, 1, 2, 3 }, buffer.hashSetInts);
     }
 
     [Fact]
