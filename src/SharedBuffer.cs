@@ -16,13 +16,9 @@ namespace Cache_Test {
 
     [TestMethod]
     public static void Create(BufferSpec spec) {
-      {
-        TestContext context = TestContext.Current;
-        SharedBuffer buffer = new SharedBuffer(spec);
-        // Adds the shared buffer to the current TestContext for the test methods that take a
-        // SharedBuffer.
-        context.Add(buffer);
-      }
+      // Adds the shared buffer to the current TestContext for the test methods that take a
+      // SharedBuffer.
+      TestContext.Current.Add(new SharedBuffer(spec));
     }
 
     public BufferSpec.SizeEnum Size {

@@ -15,12 +15,9 @@ namespace Cache_Test {
 
     [TestMethod]
     public static void Create(BufferSpec spec) {
-      {
-        TestContext context = TestContext.Current;
-        // Adds the new buffer to the current TestContext for the test methods that take an
-        // UnsharedBuffer.
-        context.Add(new UnsharedBuffer(spec));
-      }
+      // Adds the new buffer to the current TestContext for the test methods that take an
+      // UnsharedBuffer.
+      TestContext.Current.Add(new UnsharedBuffer(spec));
     }
 
     public BufferSpec.SizeEnum Size {
