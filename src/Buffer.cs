@@ -56,18 +56,18 @@ namespace Cache_Test {
       default:
         break;
 
-      case Cache_Test.BufferSpec.FillTypeEnum.Sequential:
+      case BufferSpec.FillTypeEnum.Sequential:
         FillSequential(list);
         break;
 
-      case Cache_Test.BufferSpec.FillTypeEnum.Random:
+      case BufferSpec.FillTypeEnum.Random:
         // The sequential fill comes first so the shuffle rearranges a full set of in-range
         // indices.
         FillSequential(list);
         Permute(list);
         break;
 
-      case Cache_Test.BufferSpec.FillTypeEnum.Stride: {
+      case BufferSpec.FillTypeEnum.Stride: {
         // Stride is in bytes and is turned into items; a StrideSize below ItemSize gives 0, and
         // every slot then holds 0.
         int stride = (int)spec.StrideSize / spec.ItemSize;

@@ -101,15 +101,15 @@ namespace Cache_Test {
 
     private void Recompute() {
       switch (DataType) {
-      case Cache_Test.BufferSpec.DataTypeEnum.ByteArray:
+      case DataTypeEnum.ByteArray:
         itemSize = 1;
         break;
 
-      case Cache_Test.BufferSpec.DataTypeEnum.LongArray:
+      case DataTypeEnum.LongArray:
         itemSize = 8;
         break;
 
-      case Cache_Test.BufferSpec.DataTypeEnum.HashSetInt:
+      case DataTypeEnum.HashSetInt:
       // HashSetInt, IntArray and ListInt all count as four-byte items.
       default:
         itemSize = 4;
