@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace QgOne.Core {
   /// <summary>
-  /// The start: runs every [TestMethod] of the [TestClass]es in this assembly once for each spec
+  /// Runs every [TestMethod] of the [TestClass]es in this assembly once for each spec
   /// that the command line's Name=Value[,Value...] settings give, one line a call.
   /// </summary>
   public static class Runner {
